@@ -20,7 +20,7 @@ namespace PelveZa
         {
             // Without DPI awareness Windows reports 96 and stretches the blurred windows itself.
             try { SetProcessDPIAware(); } catch { }
-            using (Graphics g = Graphics.FromHwnd(IntPtr.Zero)) return g.DpiX / 96f;
+            using (Control c = new Control()) using (Graphics g = c.CreateGraphics()) return g.DpiX / 96f;
         }
 
         [STAThread]
