@@ -113,7 +113,8 @@ namespace PelveZa.Tests
             if (!offered) return;
             Click(w, "Which screen", "Screen 2  " + Screen.AllScreens[1].Bounds.Width + "×" + Screen.AllScreens[1].Bounds.Height);
             Assert.Equal(1, Settings.Load().Charms[0].Monitor);
-            Assert.True(Screen.AllScreens[1].Bounds.Contains(w.Left + w.Width / 2, w.Top));
+            Rectangle two = Screen.AllScreens[1].Bounds;
+            Assert.Equal(new Point(two.Left + (int)(0.85f * two.Width), two.Top), new Point(w.Left + w.Width / 2, w.Top));
         }
 
         [Fact]
