@@ -20,7 +20,10 @@ namespace PelveZa
         {
             // Without DPI awareness Windows reports 96 and stretches the blurred windows itself.
             try { SetProcessDPIAware(); } catch { }
-            using (Control c = new Control()) using (Graphics g = c.CreateGraphics()) return g.DpiX / 96f;
+            // No window may exist before Main's SetCompatibleTextRenderingDefault, so the DPI is read
+            // from the desktop. Forms opens the display first, which Mono's drawing then shares.
+            GC.KeepAlive(Screen.PrimaryScreen);
+            using (Graphics g = Graphics.FromHwnd(IntPtr.Zero)) return g.DpiX / 96f;
         }
 
         [STAThread]
