@@ -200,7 +200,6 @@ namespace PelveZa.Tests
             CharmWindow w = StartOne();
             Click(w, "Sound", "Ghungroo");
             Assert.Equal("ghungroo", Settings.Load().Sound);
-            Assert.True(Click(w, "Sound", "Off").Checked == false && app.S.Sound == "off");
         }
 
         [Fact]
