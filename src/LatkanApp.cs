@@ -77,7 +77,12 @@ namespace PelveZa
         ContextMenuStrip NewMenu()
         {
             // Thumbnail size scales with DPI: 26 px at 100%, and 39 px when Dpi is 1.5.
-            return new ContextMenuStrip { ImageScalingSize = new Size((int)(26 * Program.Dpi), (int)(26 * Program.Dpi)), Font = new Font("Nirmala UI", 10.5f) };
+            Font f = new Font("Nirmala UI", 10.5f);
+            ContextMenuStrip m = new ContextMenuStrip { ImageScalingSize = new Size((int)(26 * Program.Dpi), (int)(26 * Program.Dpi)), Font = f };
+            // Every open builds a fresh menu, so a closed one is freed with its font. Closed is
+            // raised before the clicked item's handler runs, so the dispose is posted, not done here.
+            m.Closed += delegate { m.BeginInvoke((MethodInvoker)delegate { m.Dispose(); f.Dispose(); }); };
+            return m;
         }
 
         ToolStripMenuItem Item(string text, EventHandler click)
