@@ -34,7 +34,7 @@ namespace PelveZa
             tray = new NotifyIcon();
             // Any failure making the icon from the "diya" image falls back to the standard
             // application icon.
-            try { tray.Icon = Icon.FromHandle(new Bitmap((Image)Library.Image("diya"), 32, 32).GetHicon()); }
+            try { tray.Icon = Icon.FromHandle(new Bitmap(Library.Image("diya"), 32, 32).GetHicon()); }
             catch { tray.Icon = SystemIcons.Application; }
             tray.Text = "PelveZa v1.1.0";
             tray.Visible = true;
@@ -144,10 +144,7 @@ namespace PelveZa
                 {
                     if (ch.Cat != cat.Id) continue;
                     shown++;
-                    // Each delegate captures its own copy of the charm, so every menu item sets
-                    // the id it was built for.
-                    CharmInfo cc = ch;
-                    ToolStripMenuItem it = Item(L.T(ch.Hi, ch.En), delegate { w.Cfg.Id = cc.Id; w.Rebuild(); S.Save(); });
+                    ToolStripMenuItem it = Item(L.T(ch.Hi, ch.En), delegate { w.Cfg.Id = ch.Id; w.Rebuild(); S.Save(); });
                     it.Image = Library.Thumb(ch.Id);
                     it.Checked = ch.Id == w.Cfg.Id;
                     c.DropDownItems.Add(it);
@@ -196,9 +193,8 @@ namespace PelveZa
             ToolStripMenuItem sSize = Item("📏 " + L.T("आकार", "Size"), null);
             foreach (float sc in new float[] { 0.50f, 0.70f, 0.85f, 1.00f, 1.30f, 1.60f, 2.00f, 2.50f })
             {
-                float s = sc;
                 // The label is the scale as a whole percent. For example, 1.30 shows as "130%".
-                ToolStripMenuItem it = Item(((int)(sc * 100)) + "%", delegate { w.Cfg.Size = s; w.Rebuild(); S.Save(); });
+                ToolStripMenuItem it = Item(((int)(sc * 100)) + "%", delegate { w.Cfg.Size = sc; w.Rebuild(); S.Save(); });
                 // Sizes are floats read back from settings, so they are matched with a 0.01
                 // tolerance rather than exact equality.
                 it.Checked = Math.Abs(w.Cfg.Size - sc) < 0.01f;
