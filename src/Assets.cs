@@ -29,13 +29,13 @@ namespace PelveZa
             // The luminance weights .30/.59/.11 sum to 1, so boost 1.35 turns a mid-grey 0.5 into
             // 0.675 before the tint scales it. Any key without a case keeps r=g=b=1 and yields a
             // brightened grey.
-            float R = .30f * boost, G2 = .59f * boost, B = .11f * boost;
+            float R = .30f * boost, G = .59f * boost, B = .11f * boost;
             // Each row is a source channel and each column an output channel; the last row adds
             // 0.04 to R, G and B. With "sona", grey 0.675 gives R .715, G .567, B .209, and white
             // clamps R and G to 1.
             return new ColorMatrix(new float[][] {
                 new float[]{R*r, R*g, R*b, 0, 0},
-                new float[]{G2*r, G2*g, G2*b, 0, 0},
+                new float[]{G*r, G*g, G*b, 0, 0},
                 new float[]{B*r, B*g, B*b, 0, 0},
                 new float[]{0, 0, 0, 1, 0},
                 new float[]{0.04f, 0.04f, 0.04f, 0, 1}
@@ -45,10 +45,10 @@ namespace PelveZa
         // even spacing along any path, started from the path's FIRST point
         static List<PointF> Resample(PointF[] pts, float step)
         {
-            List<PointF> bulbs = new List<PointF>();
+            List<PointF> spaced = new List<PointF>();
             // The first input point is always the first output; the last input point is kept only
             // if the spacing lands exactly on it.
-            bulbs.Add(pts[0]);
+            spaced.Add(pts[0]);
             float carried = 0;
             for (int i = 1; i < pts.Length; i++)
             {
@@ -63,7 +63,7 @@ namespace PelveZa
                 while (d <= len)
                 {
                     float f = d / len;
-                    bulbs.Add(new PointF(pts[i - 1].X + dx * f, pts[i - 1].Y + dy * f));
+                    spaced.Add(new PointF(pts[i - 1].X + dx * f, pts[i - 1].Y + dy * f));
                     d += step;
                 }
                 // This is the distance from the last emitted point to this segment's end, handed
@@ -71,7 +71,7 @@ namespace PelveZa
                 // after the second.
                 carried = len - (d - step);
             }
-            return bulbs;
+            return spaced;
         }
 
         // 🎨 ADD A ROPE: new branch here + new entry in Ropes[] below.
