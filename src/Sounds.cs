@@ -9,7 +9,6 @@ namespace PelveZa
     static class Sounds
     {
         static SoundPlayer bell, ghungroo;
-        static Func<double, double> an;
 
         /// <summary>
         /// This builds mono 16-bit PCM at 22050 Hz; a 0.9 s clip gives 19845 samples, or 39690 data
