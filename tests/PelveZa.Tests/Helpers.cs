@@ -98,7 +98,7 @@ namespace PelveZa.Tests
         /// Where the charm's end of the rope is, on the screen.
         internal static PointF End(CharmWindow w)
         {
-            PointF e = Field<PointF[]>(w, "p")[11];
+            PointF e = Field<PointF[]>(w, "p").Last();
             return new PointF(w.Left + e.X, w.Top + e.Y);
         }
 
